@@ -1044,7 +1044,7 @@ namespace MHDownloader
 		/// <summary>
 		/// Returns true only when path resolves strictly below folder. For folder "C:\dl" and path
 		/// "C:\dl\..\x.zip", the full path is "C:\x.zip", which does not start with "C:\dl\", so
-		/// the result is false. The backslash added to root keeps "C:\dl2\a" from matching "C:\dl".
+		/// the result is false. The separator added to root keeps "C:\dl2\a" from matching "C:\dl".
 		/// The length test rejects the folder itself. A path that GetFullPath cannot resolve also
 		/// gives false.
 		/// </summary>
@@ -1053,7 +1053,7 @@ namespace MHDownloader
 			try
 			{
 				string root = Path.GetFullPath(folder);
-				if (!root.EndsWith("\\")) root += "\\";
+				if (!root.EndsWith(Path.DirectorySeparatorChar.ToString())) root += Path.DirectorySeparatorChar;
 				string full = Path.GetFullPath(path);
 				return full.StartsWith(root, StringComparison.OrdinalIgnoreCase) && full.Length > root.Length;
 			}
@@ -1161,6 +1161,8 @@ namespace MHDownloader
 			{
 			 lbFiles.SetItemChecked(i, true);
 			}
+			// Deselect all may have disabled OK, and SetItemChecked raises no event that enables it.
+			btnOK.Enabled = lbFiles.Items.Count > 0;
 		}
 
 		private void btnDeselectAll_Click(object sender, System.EventArgs e)
