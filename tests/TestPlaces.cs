@@ -25,6 +25,7 @@ namespace MHDownloader.Tests
 		static Places()
 		{
 			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "config"));
+			AppDomain.CurrentDomain.ProcessExit += delegate { if (Directory.Exists(Root)) Directory.Delete(Root, true); };
 		}
 
 		public static string NewFolder()

@@ -21,10 +21,10 @@ namespace MHDownloader
 	/// </summary>
 	public class Program
 	{
-		private static MHSettings _settings;
+		internal static MHSettings _settings;
 		private static MHFileTypes _fileTypes;
-		private static MHUsedFileTypes _usedFileTypes;
-		private static MHPasswords _passwords;
+		internal static MHUsedFileTypes _usedFileTypes;
+		internal static MHPasswords _passwords;
 		private static string _savePath;
 		private static Control _invoker;
 
