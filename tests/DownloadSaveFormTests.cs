@@ -84,7 +84,7 @@ namespace MHDownloader.Tests
 				seen.Add(Listed(f));
 				User.Click(f, "btnDeselectAll");
 				User.Click(f, "btnSelectAll");
-				seen.Add(Listed(f));
+				seen.Add(Listed(f) + (User.Get<Button>(f, "btnOK").Enabled ? " ok" : ""));
 				User.Get<CheckedListBox>(f, "lbFiles").SetItemChecked(1, false);
 				User.Click(f, "btnInvert");
 				seen.Add(Listed(f));
@@ -92,7 +92,7 @@ namespace MHDownloader.Tests
 			});
 
 			Assert.Equal(DialogResult.OK, result);
-			Assert.Equal(new string[] { "+a.zip +b.png +d.zip", "+a.zip +b.png +d.zip", "-a.zip +b.png -d.zip" }, seen);
+			Assert.Equal(new string[] { "+a.zip +b.png +d.zip", "+a.zip +b.png +d.zip ok", "-a.zip +b.png -d.zip" }, seen);
 			Assert.Equal(_server.Root + "/b.png > " + _folder + "b.png", Targets(form));
 		}
 
@@ -234,14 +234,17 @@ namespace MHDownloader.Tests
 				listed = Listed(f);
 				f.DialogResult = DialogResult.Cancel;
 			});
+			bool shown = false;
 			DialogResult cancelled = User.Show(Open(_server.Root + "/page/index.html"), delegate(Form f)
 			{
+				shown = !(f is DoubleHttpActionForm);
 				User.Click(f, "btnCancel");
 			});
 
 			Assert.Equal(1, asked);
 			Assert.Equal("+a.zip", listed);
 			Assert.Equal(DialogResult.Cancel, cancelled);
+			Assert.False(shown);
 		}
 
 		[Fact]

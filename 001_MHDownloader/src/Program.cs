@@ -122,7 +122,7 @@ namespace MHDownloader
 		}
 
 		/// <summary>
-		/// Downloads what the dialog hands back on OK, then writes the state back.
+		/// Writes the state back after the dialog, then downloads what it hands back on OK.
 		/// </summary>
 		private static void ShowDownloadSaveForm(object url)
 		{
@@ -133,7 +133,9 @@ namespace MHDownloader
 			form.FileTypes = _fileTypes;
 			form.UsedFileTypes = _usedFileTypes;
 			form.Passwords = _passwords;
-			if (form.ShowDialog() == DialogResult.OK)
+			DialogResult result = form.ShowDialog();
+			SaveState();
+			if (result == DialogResult.OK)
 			{
 				_savePath = form.SavePath;
 				WebClient client = new WebClient();
@@ -151,7 +153,6 @@ namespace MHDownloader
 					client.DownloadFile(data.Url, data.DownloadTo);
 				}
 			}
-			SaveState();
 		}
 	}
 }
