@@ -22,9 +22,7 @@ namespace MHDownloader.Tests
 			string folder = Places.NewFolder();
 			// The IE library hands a link over only when a process named "Download Commander" runs.
 			File.Copy("/bin/sleep", folder + "Download Commander");
-			Process running = Process.Start(new ProcessStartInfo("chmod", "+x \"" + folder + "Download Commander\""));
-			running.WaitForExit();
-			running = Process.Start(folder + "Download Commander", "60");
+			Process running = Process.Start(folder + "Download Commander", "60");
 			using (TestServer server = new TestServer())
 			{
 				server.Pages["/page/index.html"] = "<a href=\"a.zip\">a</a>";
