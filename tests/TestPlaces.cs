@@ -43,7 +43,6 @@ namespace MHDownloader.Tests
 	{
 		private HttpListener _listener = new HttpListener();
 		public Dictionary<string, string> Pages = new Dictionary<string, string>();
-		public List<string> RawUrls = new List<string>();
 		public readonly string Root;
 
 		public TestServer()
@@ -65,7 +64,6 @@ namespace MHDownloader.Tests
 				HttpListenerContext context;
 				try { context = _listener.GetContext(); } catch { return; }
 				string path = context.Request.Url.AbsolutePath, body;
-				lock (RawUrls) RawUrls.Add(context.Request.RawUrl);
 				if (path.StartsWith("/secret/") && context.Request.Headers["Authorization"] != basic)
 				{
 					context.Response.StatusCode = 401;
