@@ -145,6 +145,23 @@ namespace MHDownloader.Tests
 		}
 
 		[Fact]
+		public void CancelledSingleFileLetsGoOfItsConnection()
+		{
+			_server.Pages["/files/x.zip"] = "x";
+			ServicePointManager.FindServicePoint(new Uri(_server.Root)).ConnectionLimit = 1;
+			DialogResult result = User.Show(Open(_server.Root + "/files/x.zip"), delegate(Form f)
+			{
+				User.Click(f, "btnCancel");
+			});
+			// With one connection to the host, the next request times out while the dialog's is open.
+			HttpWebRequest next = (HttpWebRequest)WebRequest.Create(_server.Root + "/files/x.zip");
+			next.Timeout = 5000;
+			next.GetResponse().Close();
+
+			Assert.Equal(DialogResult.Cancel, result);
+		}
+
+		[Fact]
 		public void LocalHtmlFileListsItsLinksFromTheFile()
 		{
 			File.WriteAllText(_folder + "page.html", "<a href=\"" + _server.Root + "/files/x.zip\">x</a> <a href=\"y.txt\">y</a>");

@@ -54,11 +54,11 @@ namespace MHDownloader.Tests
 		{
 			using (TestServer server = new TestServer())
 			{
-				server.Pages["/docs/sub/page.html"] = "<a href=\"../up.zip\">1</a> <a href=\"/root.zip\">2</a> <a href='rel.zip'>3</a> <a href=\"http://other/abs.zip\">4</a>";
+				server.Pages["/docs/httpsub/page.html"] = "<a href=\"../up.zip\">1</a> <a href=\"/root.zip\">2</a> <a href='rel.zip'>3</a> <a href=\"http://other/abs.zip\">4</a> <a href=un.zip class=x>5</a>";
 				server.Pages["/docs/based.html"] = "<base href=\"" + server.Root + "/base/index.html\"><a href=\"b.zip\">b</a>";
 				ArrayList filter = new ArrayList(new string[] { ".zip" });
 
-				Assert.Equal(new string[] { server.Root + "/docs/up.zip", server.Root + "/root.zip", "http://other/abs.zip", server.Root + "/docs/sub/rel.zip" }, Anchors(server.Root + "/docs/sub/page.html", filter));
+				Assert.Equal(new string[] { server.Root + "/docs/up.zip", server.Root + "/root.zip", "http://other/abs.zip", server.Root + "/docs/httpsub/rel.zip", server.Root + "/docs/httpsub/un.zip" }, Anchors(server.Root + "/docs/httpsub/page.html", filter));
 				Assert.Equal(new string[] { server.Root + "/base/b.zip" }, Anchors(server.Root + "/docs/based.html", filter));
 			}
 		}
@@ -75,12 +75,12 @@ namespace MHDownloader.Tests
 		public void LinkFilterTakesEndingsAndStarPatterns()
 		{
 			MHHtmlDocument doc = new MHHtmlDocument();
-			string body = "<a href=\"a.zip\">a</a> <a href=\"pics/b.png\">b</a>";
+			string body = "<a href=\"a.zip\">a</a> <a href=\"pics/b.png\" class=\"x\">b</a>";
 
 			Assert.Equal(new object[] { "a.zip" }, doc.GetAnchorsFromHtmlText(body, new ArrayList(new string[] { ".zip" })).ToArray());
-			Assert.Equal(new object[] { "pics/b.png", "\"pics/b.png\"" }, doc.GetAnchorsFromHtmlText(body, new ArrayList(new string[] { "pics/*" })).ToArray());
+			Assert.Equal(new object[] { "pics/b.png" }, doc.GetAnchorsFromHtmlText(body, new ArrayList(new string[] { "pics/*" })).ToArray());
 			Assert.Empty(doc.GetAnchorsFromHtmlText(body, new ArrayList()));
-			Assert.Equal(4, doc.GetAnchorsFromHtmlText(body, null).Count);
+			Assert.Equal(2, doc.GetAnchorsFromHtmlText(body, null).Count);
 		}
 
 		[Fact]

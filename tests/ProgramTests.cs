@@ -23,22 +23,34 @@ namespace MHDownloader.Tests
 			// The IE library hands a link over only when a process named "Download Commander" runs.
 			File.Copy("/bin/sleep", folder + "Download Commander");
 			Process running = Process.Start(folder + "Download Commander", "60");
+			Exception failed = null;
 			using (TestServer server = new TestServer())
 			{
 				server.Pages["/page/index.html"] = "<a href=\"a.zip\">a</a>";
 				server.Pages["/page/a.zip"] = "zip";
 				Program.LoadState();
+				// The IE library runs in another process: a domain of its own keeps its remoting channel apart.
+				AppDomain ie = AppDomain.CreateDomain("IE", null, AppDomain.CurrentDomain.SetupInformation);
+				ie.SetData("url", server.Root + "/page/index.html");
+				new Thread(delegate() { try { ie.DoCallBack(HandLink); } catch (Exception e) { failed = e; } }).Start();
+				// A process that is just starting publishes the facade a little after the first call.
+				Thread.Sleep(1500);
 				Program.Publish();
-				new Thread(delegate() { new MHDownloaderFacadeCaller().AddDownload(server.Root + "/page/index.html"); }).Start();
 				new User(delegate(Form f)
 				{
 					User.Type(f, "txtSaveTo", folder);
 					User.Click(f, "btnOK");
-				}).WaitFor(delegate() { return File.Exists(folder + "a.zip"); });
+				}).WaitFor(delegate() { return File.Exists(folder + "a.zip") || failed != null; });
 			}
 			running.Kill();
 
+			Assert.Null(failed);
 			Assert.Equal("zip", File.ReadAllText(folder + "a.zip"));
+		}
+
+		private static void HandLink()
+		{
+			new MHDownloaderFacadeCaller().AddDownload((string)AppDomain.CurrentDomain.GetData("url"));
 		}
 
 		[Fact]

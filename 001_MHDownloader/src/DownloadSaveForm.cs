@@ -1127,6 +1127,8 @@ namespace MHDownloader
 
 		private void btnCancel_Click(object sender, System.EventArgs e)
 		{
+			// OK closes the response that Load opened; Cancel has to close it here.
+			if (_response != null) _response.Close();
 		}
 
 		private void chkFilter_CheckedChanged(object sender, System.EventArgs e)

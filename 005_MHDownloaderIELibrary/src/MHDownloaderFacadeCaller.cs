@@ -58,8 +58,9 @@ namespace MHDownloaderIELibrary
 
             int i;
             int numTries = 10;
-            // The first failures are swallowed and the call is retried; only the tenth failure is
-            // rethrown, carrying the last error's message.
+            // The first failures are swallowed and the call is retried a second later, while the
+            // process comes up; only the tenth failure is rethrown, carrying the last error's
+            // message.
             for (i = 0; i < numTries; i++)
             {
 
@@ -76,6 +77,7 @@ namespace MHDownloaderIELibrary
                     {
                         throw new Exception("Unable to start Download Commander: " + e.Message);
                     }
+                    Thread.Sleep(1000);
                 }
             }
 

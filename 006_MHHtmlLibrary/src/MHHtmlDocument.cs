@@ -54,7 +54,7 @@ namespace MHHtmlLibrary
 			}
 			string s = anchor.ToLower();
 			string urlLower = url.ToLower();
-			if ( s.IndexOf("http") > -1 ) 
+			if ( s.StartsWith("http:") || s.StartsWith("https:") ) 
 			{
 				return anchor;
 			}
@@ -108,7 +108,7 @@ namespace MHHtmlLibrary
 			string s = anchor.ToLower();
 			string urlLower = uri.ToLower();
 			string basePathLower = basePath.ToLower();
-			if ( s.IndexOf("http") > -1 ) 
+			if ( s.StartsWith("http:") || s.StartsWith("https:") ) 
 			{
 				return anchor;
 			}
@@ -124,7 +124,7 @@ namespace MHHtmlLibrary
 			}
 
 			// A base path that already holds a scheme is used alone, without uri in front.
-			if ( basePathLower.IndexOf("http") > -1)
+			if ( basePathLower.StartsWith("http:") || basePathLower.StartsWith("https:"))
 			{
 				if (basePath.EndsWith("/"))
 				{
@@ -162,8 +162,7 @@ namespace MHHtmlLibrary
 					al.Add(match.Groups[1].ToString());
 				}
 			}
-			// Single-quoted hrefs are matched separately. The unquoted pattern below also matches
-			// quoted hrefs, so the same link can be added more than once.
+			// Single-quoted hrefs are matched separately, and unquoted ones by the pattern below.
 			re = new Regex("href\\s*=\\s*'([^']*)'", RegexOptions.IgnoreCase);
 			m = re.Matches(body);
 			foreach(Match match in m)
@@ -173,7 +172,7 @@ namespace MHHtmlLibrary
 					al.Add(match.Groups[1].ToString());
 				}
 			}
-			re = new Regex("href\\s*=\\s*([^>]*)>", RegexOptions.IgnoreCase);
+			re = new Regex("href\\s*=\\s*([^\"'\\s>][^\\s>]*)", RegexOptions.IgnoreCase);
 			m = re.Matches(body);
 			foreach(Match match in m)
 			{
@@ -329,7 +328,7 @@ namespace MHHtmlLibrary
 					}
 				}
 			}
-			re = new Regex("href\\s*=\\s*([^>]*)>", RegexOptions.IgnoreCase);
+			re = new Regex("href\\s*=\\s*([^\"'\\s>][^\\s>]*)", RegexOptions.IgnoreCase);
 			m = re.Matches(body);
 			foreach(Match match in m)
 			{
