@@ -38,11 +38,11 @@ namespace MHDownloadCommanderInstaller
                 key.Close();
 
 
-                Assembly tryAssambly = Assembly.LoadFile(installFolder + "MHDownloaderIELibrary.DLL");
+                Assembly ieLibrary = Assembly.LoadFile(installFolder + "MHDownloaderIELibrary.DLL");
                 RegistrationServices regsrv = new RegistrationServices();
                 // SetCodeBase writes the DLL's file location into the COM registration so the
                 // browser can load it from the install folder.
-                regsrv.RegisterAssembly(tryAssambly, AssemblyRegistrationFlags.SetCodeBase);
+                regsrv.RegisterAssembly(ieLibrary, AssemblyRegistrationFlags.SetCodeBase);
             }
             catch (Exception ex)
             {

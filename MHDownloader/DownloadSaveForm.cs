@@ -24,7 +24,7 @@ namespace MHDownloader
 		private System.ComponentModel.Container components = null;
 
 		private System.Windows.Forms.Button btnOK;
-		private System.Collections.ArrayList _fileNames = new ArrayList();
+		private System.Collections.ArrayList _downloads = new ArrayList();
 		private System.Windows.Forms.GroupBox groupBox1;
 		private System.Windows.Forms.TextBox txtUrl;
 		private System.Windows.Forms.Label label1;
@@ -37,7 +37,7 @@ namespace MHDownloader
 		private System.Windows.Forms.GroupBox groupBox4;
 		private System.Windows.Forms.Button btnCancel;
 		private string _savePath;
-		private System.Collections.ArrayList _exludeUrls = new ArrayList();
+		private System.Collections.ArrayList _excludeUrls = new ArrayList();
 		private MHPasswords _passwords;
 		private MHPassword _password;
 		private MHUsedFileTypes _usedFileTypes;
@@ -522,7 +522,7 @@ namespace MHDownloader
 					{
 						// After the user answers No with RemoveAll set, every later multi-http
 						// link in this build is skipped without asking. excludeAll is local, so a
-						// reload asks again. _exludeUrls is a field and is never cleared, so URLs
+						// reload asks again. _excludeUrls is a field and is never cleared, so URLs
 						// excluded here stay excluded on reloads.
 						if (excludeAll)
 						{
@@ -553,13 +553,13 @@ namespace MHDownloader
 								{
 									//No-action!
 									excludeAll = ac.RemoveAll;
-									_exludeUrls.Add(url);
+									_excludeUrls.Add(url);
 									use = false;
 								}
 							}
 						}
 					}
-					if (use && !_exludeUrls.Contains(url))
+					if (use && !_excludeUrls.Contains(url))
 					{
 						if (FileIsOK(url, filter))
 						{
@@ -670,7 +670,7 @@ namespace MHDownloader
 		{
 			get
 			{
-				return _fileNames;
+				return _downloads;
 			}
 		}
 		
@@ -907,7 +907,7 @@ namespace MHDownloader
 						if (!IsInsideFolder(d.FullName, target)) continue;
 						f.DownloadTo = target;
 						f.Url = ci.Url;
-						_fileNames.Add(f);
+						_downloads.Add(f);
 					}
 					this.DialogResult = DialogResult.OK;
 				}
@@ -973,7 +973,7 @@ namespace MHDownloader
 					DownloadData d = new DownloadData();
 					d.DownloadTo = txtSaveTo.Text;
 					d.Url = txtUrl.Text;
-					_fileNames.Add(d);
+					_downloads.Add(d);
 					this.DialogResult = DialogResult.OK;
 				}
 			}
@@ -1034,7 +1034,7 @@ namespace MHDownloader
 						if (!IsInsideFolder(d.FullName, target)) continue;
 						f.DownloadTo = target;
 						f.Url = ci.Url;
-						_fileNames.Add(f);
+						_downloads.Add(f);
 					}
 					this.DialogResult = DialogResult.OK;
 				}

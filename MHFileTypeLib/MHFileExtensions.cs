@@ -65,12 +65,12 @@ namespace MHFileTypeLib
         {
             // The copy gets its own list, so adding, removing or sorting it leaves this instance
             // unchanged.
-            MHFileExtensions qq = new MHFileExtensions();
+            MHFileExtensions copy = new MHFileExtensions();
             foreach (string s in this.Extensions)
             {
-                qq.Add(s);
+                copy.Add(s);
             }
-            return qq;
+            return copy;
         }
         
         public void Sort()

@@ -199,12 +199,12 @@ namespace MHHtmlLibrary
 			int idx = basePath.LastIndexOf("/");
 			if ( idx >=0) 
 			{
-				string myDir = basePath.Substring(idx).ToLower();
-				if (myDir.IndexOf(".php") > -1 
-				|| myDir.IndexOf(".asp") >-1
-				|| myDir.IndexOf(".aspx") > -1
-				|| myDir.IndexOf(".htm") > -1
-				|| myDir.IndexOf(".html") > -1) 
+				string fileName = basePath.Substring(idx).ToLower();
+				if (fileName.IndexOf(".php") > -1 
+				|| fileName.IndexOf(".asp") >-1
+				|| fileName.IndexOf(".aspx") > -1
+				|| fileName.IndexOf(".htm") > -1
+				|| fileName.IndexOf(".html") > -1) 
 				{
 					return true;
 				}
