@@ -615,8 +615,7 @@ namespace MHDownloader
 
 		private bool IsLocalFile(string path)
 		{
-			string newpath = path.Replace("file:///","");
-			return System.IO.File.Exists(newpath);
+			return System.IO.File.Exists(path.Replace("file:///",""));
 		}
 
 		private bool IsSingleFile(string url)
@@ -657,9 +656,8 @@ namespace MHDownloader
 
 		private void SetFoundFilesText()
 		{
-			int c = lbFiles.Items.Count;
 			// Counts all listed files, checked or not.
-			this.grpFoundFiles.Text = "Found " + c.ToString() + " files";
+			this.grpFoundFiles.Text = "Found " + lbFiles.Items.Count.ToString() + " files";
 		}
 
 		/// <summary>
@@ -720,8 +718,7 @@ namespace MHDownloader
 			}
 			else
 			{
-				MHPassword ps = _passwords.Get(_url);
-				_password = ps;
+				_password = _passwords.Get(_url);
 
 				bool gotResponse = false;
 				bool newCredentialsEntered = false;
@@ -1084,8 +1081,7 @@ namespace MHDownloader
 
 		private string GetFile(string url)
 		{
-			string point = url.Substring(url.LastIndexOf("/") + 1);
-			return point;
+			return url.Substring(url.LastIndexOf("/") + 1);
 		}
 
 		private void btnBrowse_Click(object sender, System.EventArgs e)

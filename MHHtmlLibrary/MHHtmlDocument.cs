@@ -106,7 +106,6 @@ namespace MHHtmlLibrary
 			// s keeps the anchor as given, so the leading "/" test below sees it before any "../"
 			// is stripped.
 			string s = anchor.ToLower();
-			string urlLower = uri.ToLower();
 			string basePathLower = basePath.ToLower();
 			if ( s.StartsWith("http:") || s.StartsWith("https:") ) 
 			{
